@@ -1,0 +1,63 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using GraphicsColor = Android.Graphics.Color;
+
+namespace Steema.TeeChart
+{
+    public class ChartViewRenderer : ViewRenderer<ChartView, TChart>
+    {
+        protected new TChart NativeControl
+        {
+            get { return Control; }
+        }
+        protected new ChartView NativeElement
+        {
+            get { return Element; }
+        }
+
+        /// <summary>
+        /// The native TChart is created only while Control is null. It uses the Forms element's
+        /// Chart object rather than a copy.
+        /// </summary>
+        protected override void OnElementChanged(ElementChangedEventArgs<ChartView> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null)
+            {
+                TChart tchart = new TChart(this.Context);
+                tchart.Chart = NativeElement.Chart;
+                SetNativeControl(tchart);
+            }
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            if (Element == null || Control == null)
+            {
+                return;
+            }
+
+            // Only height and width changes are forwarded. The requested size is copied into the
+            // chart, then the control is invalidated so it redraws.
+            if (e.PropertyName == VisualElement.HeightProperty.PropertyName)
+            {
+                Control.Chart.Height = Element.HeightRequest;
+                Control.Invalidate();
+            }
+            else if (e.PropertyName == VisualElement.WidthProperty.PropertyName)
+            {
+                Control.Chart.Width = Element.WidthRequest;
+                Control.Invalidate();
+            }
+        }
+    }
+}
