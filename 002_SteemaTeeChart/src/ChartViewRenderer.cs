@@ -5,6 +5,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using System.ComponentModel;
+using TeeChartsSample;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using GraphicsColor = Android.Graphics.Color;
@@ -24,7 +25,7 @@ namespace Steema.TeeChart
 
         /// <summary>
         /// The native TChart is created only while Control is null. It uses the Forms element's
-        /// Chart object rather than a copy.
+        /// Model chart object rather than a copy.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<ChartView> e)
         {
@@ -32,7 +33,7 @@ namespace Steema.TeeChart
             if (Control == null)
             {
                 TChart tchart = new TChart(this.Context);
-                tchart.Chart = NativeElement.Chart;
+                tchart.Chart = NativeElement.Model;
                 SetNativeControl(tchart);
             }
         }

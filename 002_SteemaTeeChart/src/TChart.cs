@@ -302,7 +302,7 @@ namespace Steema.TeeChart
             try
             {
                 // GetDrawingRect gives the visible area in view coordinates, with scroll taken
-                // into account. Only this branch binds canvas g to the graphics object through
+                // into account. Both branches bind canvas g to the graphics object through
                 // DoPanelPaint.
                 if (rect.IsEmpty)
                 {
@@ -311,7 +311,7 @@ namespace Steema.TeeChart
                     DoPanelPaint(g, Utils.FromLTRB(r.Left, r.Top, r.Right, r.Bottom));
                 }
                 else
-                    chart.DoPanelPaint(System.Drawing.AUtils.RectangletoRectangleXF(rect));
+                    DoPanelPaint(g, System.Drawing.AUtils.RectangletoRectangleXF(rect));
 
                 ((IChart)this).DoBeforeDraw();
 
@@ -1053,7 +1053,9 @@ namespace Steema.TeeChart
         /// <summary>
         /// In Normal style the child views are cleared and the chart is drawn straight onto the
         /// view canvas on every call. Other styles repaint only when the graphics are marked Dirty.
-        /// Touched uses the child-ImageView bitmap path, and the rest draw on the canvas.
+        /// Touched uses the bitmap path: the zoom and scroll image views, or the single
+        /// ChartImageView when memory or the screen is small. The rest draw through the
+        /// ChartSurfaceView.
         /// </summary>
         protected override void OnDraw(Canvas canvas)
         {
@@ -1066,11 +1068,19 @@ namespace Steema.TeeChart
             {
                 if (chart.Touch.Style == TouchStyle.Touched)
                 {
-                    DrawFullChart();
+                    if (NotEnoughMemory() || IsSmallScreen())
+                    {
+                        DrawFullChart();
+                    }
+                    else
+                    {
+                        this.CleanView();
+                        DrawInChart();
+                    }
                 }
                 else
                 {
-                    Draw(canvas);
+                    DrawSurfaceView(canvas);
                 }
             }
 

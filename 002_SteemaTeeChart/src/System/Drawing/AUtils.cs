@@ -17,6 +17,7 @@ using Java.Util.Concurrent;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Xamarin.Forms;
+using Rect = Android.Graphics.Rect;
 using RectF = Android.Graphics.RectF;
 using Math = System.Math;
 using System;
@@ -43,7 +44,7 @@ namespace System.Drawing
         static Dictionary<int, TextPaint> cacheTextPaint = new Dictionary<int, TextPaint>();
 
         // Line cap conversion:
-        public static Paint.Cap ConvertPenLineCap(PenLineCap plc)
+        public static Paint.Cap ConvertPenLineCap(this PenLineCap plc)
         {
             switch (plc)
             {
@@ -54,7 +55,7 @@ namespace System.Drawing
             }
         }
 
-        public static TextPaint AssignFont(ChartFont aFont)
+        public static TextPaint AssignFont(this ChartFont aFont)
         {
             // Only change the font properties when strictly necessary:
 
@@ -140,7 +141,7 @@ namespace System.Drawing
         /// An Android Rect takes right and bottom edges, not width and height. Each edge is rounded
         /// on its own.
         /// </summary>
-        public static Rect RectangleXFtoRect(Xamarin.Forms.Rectangle r)
+        public static Rect RectangleXFtoRect(this Xamarin.Forms.Rectangle r)
         {
             return new Rect(Round(r.Left),
                             Round(r.Top),
@@ -151,7 +152,7 @@ namespace System.Drawing
         /// Width and height are rounded separately from the position, so the right edge can differ
         /// by a pixel from rounding r.Right.
         /// </summary>
-        public static System.Drawing.Rectangle RectangleFtoRect(RectangleF r)
+        public static System.Drawing.Rectangle RectangleFtoRect(this RectangleF r)
         {
             return new System.Drawing.Rectangle(
                                                 Round(r.Left),
@@ -159,7 +160,7 @@ namespace System.Drawing
                                                 Round(r.Width),
                                                 Round(r.Height));
         }
-        public static System.Drawing.Rectangle RectangleXFtoRectangle(Xamarin.Forms.Rectangle r)
+        public static System.Drawing.Rectangle RectangleXFtoRectangle(this Xamarin.Forms.Rectangle r)
         {
             return new System.Drawing.Rectangle(
                                                 Round(r.Left),
@@ -167,7 +168,7 @@ namespace System.Drawing
                                                 Round(r.Width),
                                                 Round(r.Height));
         }
-        public static Xamarin.Forms.Rectangle RecttoRectangleXF(Rect r)
+        public static Xamarin.Forms.Rectangle RecttoRectangleXF(this Rect r)
         {
             return new Xamarin.Forms.Rectangle(Round(r.Left),
                 Round(r.Top),
@@ -181,7 +182,7 @@ namespace System.Drawing
                 Round(r.Width),
                 Round(r.Height));
         }
-        public static Xamarin.Forms.Rectangle RectangletoRectangleXF(System.Drawing.Rectangle r)
+        public static Xamarin.Forms.Rectangle RectangletoRectangleXF(this System.Drawing.Rectangle r)
         {
             return new Xamarin.Forms.Rectangle(Round(r.Left),
                 Round(r.Top),
@@ -230,7 +231,7 @@ namespace System.Drawing
                                                 r.Right,
                                                 r.Bottom);
         }
-        public static Rect RectangletoRect(System.Drawing.Rectangle r)
+        public static Rect RectangletoRect(this System.Drawing.Rectangle r)
         {
             return new Rect(
                                                 r.Left,
@@ -296,7 +297,7 @@ namespace System.Drawing
         {
             // This is an estimate: the Java heap limit minus native heap bytes in use. It can be
             // negative.
-            return Runtime.GetRuntime().MaxMemory() -  Debug.NativeHeapAllocatedSize;
+            return Java.Lang.Runtime.GetRuntime().MaxMemory() -  Debug.NativeHeapAllocatedSize;
         }
 
         public static bool CheckBitmapFitsInMemory(long bmpwidth, long bmpheight, Android.Graphics.Bitmap.Config config)
@@ -466,7 +467,7 @@ namespace System.Drawing
         /// <summary>
         /// End maps to Right. Start and any other value map to Left.
         /// </summary>
-        public static Paint.Align ToAlign(Xamarin.Forms.TextAlignment t)
+        public static Paint.Align ToAlign(this Xamarin.Forms.TextAlignment t)
         {
             Paint.Align align;
 
