@@ -378,8 +378,7 @@ namespace Steema.TeeChart
             }
 
             r = Utils.FromLTRB(r.Left + Left.Size(), r.Top + Top.Size(), r.Right - Right.Size(), r.Bottom - Bottom.Size());
-            r.Right -= depth * Math.Cos(Math.PI / 4);
-            r.Top += depth * Math.Sin(Math.PI / 4);
+            r = Utils.FromLTRB(r.Left, r.Top + depth * Math.Sin(Math.PI / 4), r.Right - depth * Math.Cos(Math.PI / 4), r.Bottom);
             Left.chart.Parent?.DoGetAxesChartRect(Left.chart, ref r);
             foreach (Axis a in All)
             {

@@ -90,7 +90,7 @@ namespace Steema.TeeChart
             ShapeBounds = new Rectangle(r.Center.X - width / 2, top ? r.Top + 2 : r.Bottom - height - 2, width, height);
             if (top)
             {
-                r.Top += height + 4;
+                r = Utils.FromLTRB(r.Left, r.Top + height + 4, r.Right, r.Bottom);
             }
             else
             {
