@@ -193,6 +193,25 @@ namespace TeeChart.Tests
         }
 
         [Fact]
+        public void SurfaceStyleDrawsOnTheSurfaceLoop()
+        {
+            var tchart = MakeChart(false);
+            tchart.Chart.Touch.Style = TouchStyle.Surface;
+            tchart.Chart.Graphics3D.Dirty = true;
+            Paint(tchart);
+            Assert.Equal(1, tchart.ChildCount);
+            tchart.Chart.IInvalidate = true;
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (tchart.Chart.IInvalidate && waited.ElapsedMilliseconds < 5000)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.False(tchart.Chart.IInvalidate);
+            Assert.True(CountPixels(Paint(tchart), c => c.Red > 200 && c.Green < 60 && c.Blue < 60) > 500);
+            tchart.Free();
+        }
+
+        [Fact]
         public void MissingOrTamperedLicenceIsRefused()
         {
             var provider = new TeeFileLicenseProvider();
