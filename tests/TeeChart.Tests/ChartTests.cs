@@ -188,6 +188,20 @@ namespace TeeChart.Tests
             var bitmap = Paint(tchart);
             Assert.True(tchart.ChildCount >= 1);
             Assert.True(CountPixels(bitmap, c => c.Red > 200 && c.Green < 60 && c.Blue < 60) > 100);
+            var image = (Android.Widget.ImageView)tchart.GetChildAt(0);
+            float x = image.Left + 40, y = image.Top + 40;
+            var values = new float[9];
+            image.ImageMatrix.GetValues(values);
+            float before = values[Matrix.MtransX];
+            Touch(tchart, MotionEventActions.Down, new PointF(x, y));
+            Touch(tchart, MotionEventActions.Move, new PointF(x + 30, y));
+            Touch(tchart, MotionEventActions.Up, new PointF(x + 30, y));
+            image.ImageMatrix.GetValues(values);
+            Assert.Equal(before + 30, values[Matrix.MtransX], 3);
+            Touch(tchart, MotionEventActions.Down, new PointF(x, y));
+            time += 600;
+            Touch(tchart, MotionEventActions.Move, new PointF(x, y));
+            Assert.True(image.ImageMatrix.IsIdentity);
             tchart.Free();
             Assert.Equal(0, tchart.ChildCount);
         }
