@@ -168,12 +168,14 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// Paints with the chart's Width and Height on the graphics' current canvas.
+        /// Paints with the chart's Width and Height on the graphics' current canvas and presents
+        /// the image, so the chart is no longer dirty.
         /// </summary>
         public void Draw()
         {
             DoPanelPaint(new Rectangle(0, 0, Width, Height));
             InternalDraw();
+            Graphics3D.ShowImage();
         }
 
         /// <summary>
