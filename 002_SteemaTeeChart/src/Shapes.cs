@@ -241,6 +241,11 @@ namespace Steema.TeeChart
                 texts[i] = text;
             }
 
+            if (texts.Count == 0)
+            {
+                return;
+            }
+
             g.Font = Font;
             itemHeight = g.FontHeight + 2;
             double width = texts.Max(t => g.TextWidth(t)) + g.FontHeight + 12;

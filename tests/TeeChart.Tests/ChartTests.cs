@@ -226,6 +226,39 @@ namespace TeeChart.Tests
         }
 
         [Fact]
+        public void TouchedPaintsLeaveTheAxesAsTheFirstSetThem()
+        {
+            var tchart = MakeChart(false);
+            tchart.Chart.Touch.Style = TouchStyle.Touched;
+            tchart.Chart.Series[0].Add(6, "");
+            Paint(tchart);
+            var bottom = tchart.Chart.Axes.Bottom;
+            double min = bottom.Minimum, max = bottom.Maximum;
+            Paint(tchart);
+            Assert.Equal(min, bottom.Minimum);
+            Assert.Equal(max, bottom.Maximum);
+            Assert.False(tchart.Chart.Graphics3D.Dirty);
+            tchart.Free();
+        }
+
+        [Fact]
+        public void EmptyBarChartPaintsThenShowsAddedValues()
+        {
+            var tchart = new TChart(new Android.App.Activity());
+            tchart.Layout(0, 0, 300, 200);
+            var bar = new Bar();
+            tchart.Chart.Series.Add(bar);
+            tchart.ClickSeries += (s, series, valueIndex, e) => { };
+            Paint(tchart);
+            Assert.Equal(1, tchart.Chart.Axes.Left.Maximum);
+            Touch(tchart, MotionEventActions.Down, new PointF(150, 100));
+            Touch(tchart, MotionEventActions.Up, new PointF(150, 100));
+            bar.Add(3, "");
+            bar.Add(7, "");
+            Assert.True(CountPixels(Paint(tchart), c => c.Red > 200 && c.Green < 60 && c.Blue < 60) > 500);
+        }
+
+        [Fact]
         public void MissingOrTamperedLicenceIsRefused()
         {
             var provider = new TeeFileLicenseProvider();
