@@ -225,8 +225,7 @@ namespace Steema.TeeChart
 
             if (labels.Count == 0)
             {
-                double step = Increment();
-                for (double v = Math.Ceiling(minimum / step) * step; v <= maximum + step * 1e-6; v += step)
+                foreach (double v in Steps(Increment()))
                 {
                     AddLabel(v, null, -1, FormatValue(v));
                 }
@@ -249,15 +248,40 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// The round step (1, 2 or 5 times a power of ten) that keeps labels apart.
+        /// The values from minimum to maximum at multiples of step.
+        /// </summary>
+        private IEnumerable<double> Steps(double step)
+        {
+            for (double v = Math.Ceiling(minimum / step) * step; v <= maximum + step * 1e-6; v += step)
+            {
+                yield return v;
+            }
+        }
+
+        /// <summary>
+        /// The round step (1, 2 or 5 times a power of ten) that keeps labels apart: on a
+        /// horizontal axis the widest label that the step makes must fit between two steps.
         /// </summary>
         private double Increment()
         {
             Graphics3D g = chart.Graphics3D;
             g.Font = Labels.Font;
-            double room = Horizontal ? g.TextWidth(FormatValue(maximum)) + g.TextWidth(" ") * 3 : g.FontHeight * 2;
-            double count = Math.Max(1, Math.Abs(Length) / Math.Max(1, room));
-            double raw = iRange / count;
+            double gap = g.TextWidth(" ") * 3;
+            double room = Horizontal ? g.TextWidth(FormatValue(maximum)) + gap : g.FontHeight * 2;
+            double step = RoundStep(iRange / Math.Max(1, Math.Abs(Length) / Math.Max(1, room)));
+            while (Horizontal && Steps(step).Select(v => g.TextWidth(FormatValue(v))).DefaultIfEmpty(0).Max() + gap > Math.Abs(Length) * step / iRange)
+            {
+                step = RoundStep(step * 1.5);
+            }
+
+            return step;
+        }
+
+        /// <summary>
+        /// The smallest of 1, 2 or 5 times a power of ten that is at least raw.
+        /// </summary>
+        private static double RoundStep(double raw)
+        {
             double magnitude = Math.Pow(10, Math.Floor(Math.Log10(raw)));
             double norm = raw / magnitude;
             return (norm <= 1 ? 1 : norm <= 2 ? 2 : norm <= 5 ? 5 : 10) * magnitude;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Graphics;
 using Android.Views;
 using Steema.TeeChart;
@@ -256,6 +258,26 @@ namespace TeeChart.Tests
             bar.Add(3, "");
             bar.Add(7, "");
             Assert.True(CountPixels(Paint(tchart), c => c.Red > 200 && c.Green < 60 && c.Blue < 60) > 500);
+        }
+
+        [Fact]
+        public void NoSeriesBottomLabelsStandApart()
+        {
+            var tchart = new TChart(new Android.App.Activity());
+            tchart.Layout(0, 0, 400, 300);
+            var bottom = tchart.Chart.Axes.Bottom;
+            var texts = new List<string>();
+            tchart.GetAxisLabel += (s, e) => { if (s == bottom) texts.Add(e.LabelText); };
+            Paint(tchart);
+            var labels = texts.Distinct().ToList();
+            var g = tchart.Chart.Graphics3D;
+            g.Font = bottom.Labels.Font;
+            Assert.True(labels.Count > 2);
+            for (int i = 1; i < labels.Count; i++)
+            {
+                double apart = bottom.CalcPosValue(double.Parse(labels[i])) - bottom.CalcPosValue(double.Parse(labels[i - 1]));
+                Assert.True(apart > Math.Max(g.TextWidth(labels[i]), g.TextWidth(labels[i - 1])));
+            }
         }
 
         [Fact]
