@@ -9,7 +9,7 @@ namespace Steema.TeeChart
 {
     internal class ChartSurfaceView : SurfaceView, ISurfaceHolderCallback
     {
-        public bool IsRunning;
+        public volatile bool IsRunning;
         TChart ITChart;
 
         public ChartSurfaceView(TChart tChart) : this(tChart.Context)
@@ -43,6 +43,11 @@ namespace Steema.TeeChart
                     try
                     {
                         canvas = Holder.LockCanvas();
+                        // No canvas while the surface is not valid; the frame stays pending.
+                        if (canvas == null)
+                        {
+                            continue;
+                        }
                         ITChart.Chart.IInvalidate = false;
                         OnDraw(canvas);
                     }

@@ -25,7 +25,8 @@ namespace Steema.TeeChart
 
         /// <summary>
         /// The native TChart is created only while Control is null. It uses the Forms element's
-        /// Model chart object rather than a copy.
+        /// Model chart object rather than a copy, and takes a new element's Model when the
+        /// renderer is reused.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<ChartView> e)
         {
@@ -35,6 +36,10 @@ namespace Steema.TeeChart
                 TChart tchart = new TChart(this.Context);
                 tchart.Chart = NativeElement.Model;
                 SetNativeControl(tchart);
+            }
+            else if (e.NewElement != null)
+            {
+                Control.Chart = NativeElement.Model;
             }
         }
 
@@ -47,16 +52,16 @@ namespace Steema.TeeChart
                 return;
             }
 
-            // Only height and width changes are forwarded. The requested size is copied into the
+            // Only height and width changes are forwarded. The laid-out size is copied into the
             // chart, then the control is invalidated so it redraws.
             if (e.PropertyName == VisualElement.HeightProperty.PropertyName)
             {
-                Control.Chart.Height = Element.HeightRequest;
+                Control.Chart.Height = Element.Height;
                 Control.Invalidate();
             }
             else if (e.PropertyName == VisualElement.WidthProperty.PropertyName)
             {
-                Control.Chart.Width = Element.WidthRequest;
+                Control.Chart.Width = Element.Width;
                 Control.Invalidate();
             }
         }

@@ -950,6 +950,11 @@ namespace Steema.TeeChart
                         // Clearing the spacing makes the next pinch start without a previous
                         // sample.
                         zoomDistance = 0;
+                        // The tools hear the lift after a tap or a drag alike, as a left-button
+                        // mouse up at the first finger's position.
+                        Steema.TeeChart.Drawing.Cursor upCursor = new Steema.TeeChart.Drawing.Cursor();
+                        chart.BroadcastMouseEvent(MouseEventKinds.Up, new MouseEventArgs(
+                            MouseButtons.Left, 0, Utils.Round(e.GetX(0)), Utils.Round(e.GetY(0)), 0), ref upCursor);
                         // Up counts as a mouse up only when no Move in this gesture zoomed or
                         // panned.
                         if (!alreadyHandled)
@@ -1349,10 +1354,11 @@ namespace Steema.TeeChart
         #endregion
 
         /// <summary>
-        /// Builds the engine from the given instance instead of an empty one, then runs the shared
-        /// initVars setup.
+        /// Runs the one-argument constructor, which enables drawing and creates the detectors,
+        /// then builds the engine from the given instance instead of the empty one and runs the
+        /// shared initVars setup for it.
         /// </summary>
-        public TChart(Android.Content.Context context, object instance):base(context)
+        public TChart(Android.Content.Context context, object instance):this(context)
         {
             this.InitializeComponent();
             this.chart = new Chart(instance, this);
@@ -1360,7 +1366,8 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// Both detectors are created in the one-argument constructor and fed from OnTouchEvent.
+        /// Both detectors are created in the one-argument constructor, which the other one runs
+        /// first, and fed from OnTouchEvent.
         /// </summary>
         GestureDetector gestureDetector;
         ScaleGestureDetector scaleDetector;

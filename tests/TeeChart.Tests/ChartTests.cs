@@ -19,6 +19,19 @@ namespace TeeChart.Tests
     {
         static long time;
 
+        /// <summary>
+        /// A tool that notes the mouse events the chart hands it.
+        /// </summary>
+        class Listener : Steema.TeeChart.Tools.Tool
+        {
+            public List<MouseEventKinds> Kinds = new List<MouseEventKinds>();
+
+            protected internal override void DoMouseEvent(MouseEventKinds kind, Steema.TeeChart.Drawing.MouseEventArgs e, ref Steema.TeeChart.Drawing.Cursor c)
+            {
+                Kinds.Add(kind);
+            }
+        }
+
         static TChart MakeChart(bool view3D)
         {
             var tchart = new TChart(new Android.App.Activity());
@@ -92,6 +105,44 @@ namespace TeeChart.Tests
         }
 
         [Fact]
+        public void GraphicsFillsFollowTheirBrushGradientAndTransparency()
+        {
+            var g = (Steema.TeeChart.Drawing.Graphics3DAndroid)MakeChart(false).Chart.Graphics3D;
+            Func<Bitmap> target = () => { var b = Bitmap.CreateBitmap(20, 20, Bitmap.Config.Argb8888); g.Graphics = new Canvas(b); return b; };
+            Func<SkiaSharp.SKColor, bool> red = c => c.Red > 200 && c.Green < 60 && c.Blue < 60 && c.Alpha > 150;
+            var rect = new System.Drawing.Rectangle(0, 0, 20, 20);
+            var blue = new Steema.TeeChart.Drawing.Gradient { Visible = true, StartColor = Xamarin.Forms.Color.Blue };
+            var radial = new Steema.TeeChart.Drawing.Gradient { Visible = true, Direction = GradientDirection.Radial, StartColor = Xamarin.Forms.Color.Red, EndColor = Xamarin.Forms.Color.Blue, EndPoint = new Xamarin.Forms.Point(100, 100) };
+            Assert.NotSame(g.GradientBrush(rect, radial), g.GradientBrush(rect, blue));
+
+            var bitmap = Bitmap.CreateBitmap(100, 100, Bitmap.Config.Argb8888);
+            Utils.UseCaches = false;
+            try
+            {
+                new Canvas(bitmap).DrawRect(new Rect(45, 45, 55, 55), g.GradientBrush(radial));
+            }
+            finally
+            {
+                Utils.UseCaches = true;
+            }
+            Assert.Equal(100, CountPixels(bitmap, red));
+
+            bitmap = target();
+            g.FillRegion(new Steema.TeeChart.Drawing.Brush { Color = Xamarin.Forms.Color.Red }, new Steema.TeeChart.Drawing.Brush(), new Steema.TeeChart.Drawing.Geometry(new Xamarin.Forms.Rectangle(5, 5, 10, 10)));
+            Assert.True(CountPixels(bitmap, red) > 50);
+
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "red.png");
+            using (var png = File.Create(file))
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, png);
+            }
+            bitmap = target();
+            var source = new Xamarin.Forms.Rectangle(7, 7, 6, 6);
+            g.Draw(new Xamarin.Forms.Rectangle(0, 0, 20, 20), source, new Xamarin.Forms.Image { Source = file }, 20);
+            Assert.Equal(400, CountPixels(bitmap, red));
+        }
+
+        [Fact]
         public void DragPansAndFiresScroll()
         {
             var tchart = MakeChart(false);
@@ -99,12 +150,23 @@ namespace TeeChart.Tests
             double min = bottom.Minimum, max = bottom.Maximum;
             int scrolls = 0;
             tchart.Scroll += (s, e) => scrolls++;
+            var listener = new Listener();
+            tchart.Chart.Tools.Add(listener);
             Touch(tchart, MotionEventActions.Down, new PointF(150, 100));
             Touch(tchart, MotionEventActions.Move, new PointF(100, 100));
             Touch(tchart, MotionEventActions.Up, new PointF(100, 100));
             Assert.True(bottom.Minimum > min && bottom.Maximum > max);
             Assert.Equal(bottom.Maximum - bottom.Minimum, max - min, 6);
             Assert.True(scrolls > 0);
+            Assert.Equal(MouseEventKinds.Up, listener.Kinds.Last());
+
+            var copy = new TChart(new Android.App.Activity(), tchart.Chart);
+            copy.Layout(0, 0, 300, 200);
+            Paint(copy);
+            min = copy.Chart.Axes.Bottom.Minimum;
+            Touch(copy, MotionEventActions.Down, new PointF(150, 100));
+            Touch(copy, MotionEventActions.Move, new PointF(100, 100));
+            Assert.True(copy.Chart.Axes.Bottom.Minimum > min);
 
             tchart.Chart.Panning.Allow = ScrollModes.None;
             min = bottom.Minimum;
@@ -138,6 +200,21 @@ namespace TeeChart.Tests
             Touch(tchart, MotionEventActions.Up, new PointF(150, 100));
             Assert.True(undone > 0);
             Assert.Equal(range, bottom.Maximum - bottom.Minimum, 6);
+        }
+
+        [Fact]
+        public void RendererSizesTheChartByLayoutAndTakesANewElementsModel()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+            var view = new TeeChartsSample.ChartView { Model = new Chart() };
+            var renderer = new ChartViewRenderer();
+            renderer.SetElement(view);
+            view.Layout(new Xamarin.Forms.Rectangle(0, 0, 200, 150));
+            Assert.Equal(200, renderer.Control.Chart.Width);
+            Assert.Equal(150, renderer.Control.Chart.Height);
+            var other = new TeeChartsSample.ChartView { Model = new Chart() };
+            renderer.SetElement(other);
+            Assert.Same(other.Model, renderer.Control.Chart);
         }
 
         [Fact]

@@ -37,11 +37,6 @@ namespace Steema.TeeChart.Drawing
             DisposeObj();
         }
 
-        public Gradient Gradient
-        {
-            get { return Brush.Gradient; }
-        }
-
         /// <summary>
         /// Depth of the chart in pixels, as InitWindow received it.
         /// </summary>

@@ -15,6 +15,8 @@ public class Graphics3DAndroid : Graphics3D
 {
     private System.Drawing.Rectangle paintRect = System.Drawing.Rectangle.Empty;
 
+    private Gradient Gradient;
+
     private Android.Graphics.Shader.TileMode wrapMode = Android.Graphics.Shader.TileMode.Clamp;
 
     private Android.Graphics.Paint.Style style = Android.Graphics.Paint.Style.Stroke;
@@ -297,8 +299,10 @@ public class Graphics3DAndroid : Graphics3D
             rect.Y = 0;
         }
 
-        // paintRect must be set before the cache lookup because GetHashCode reads it.
+        // paintRect and Gradient must be set before the cache lookup because GetHashCode reads
+        // them.
         this.paintRect = rect;
+        this.Gradient = chartGradient;
         // Must run before the corner choice below. It rewrites StartPoint and EndPoint on the
         // passed gradient.
         this.CalcLinearDirection(chartGradient);
@@ -426,7 +430,8 @@ public class Graphics3DAndroid : Graphics3D
 
     /// <summary>
     /// Used as the gradient cache key. It combines paintRect (-1 when empty) with the geometry for
-    /// the current direction, the colours and the transparency. Radial keys ignore
+    /// the current direction, the colours and the transparency of the Gradient being painted,
+    /// which GradientBrush sets. Radial keys ignore
     /// StartPoint/EndPoint and linear keys ignore the radii. Two gradients with equal hashes share
     /// one cached paint.
     /// </summary>
@@ -471,6 +476,7 @@ public class Graphics3DAndroid : Graphics3D
         Android.Graphics.Paint g;
         if (Utils.UseCaches)
         {
+            this.Gradient = cGradient;
             int hash = this.GetHashCode();
             var found = cacheGradient.TryGetValue(hash, out g);
             if (!found)
@@ -541,14 +547,14 @@ public class Graphics3DAndroid : Graphics3D
                 if (cGradient.UseMiddle)
                 {
                     shader = new Android.Graphics.RadialGradient(Convert.ToSingle(cGradient.RadialCenter.X), Convert.ToSingle(cGradient.RadialCenter.Y), (float)Math.Min(cGradient.RadiusX, cGradient.RadiusY), new int[] {
-                        (int)cGradient.EndColor.ToAndroidColor(),
+                        (int)cGradient.StartColor.ToAndroidColor(),
                         (int)cGradient.MiddleColor.ToAndroidColor(),
-                        (int)cGradient.StartColor.ToAndroidColor()
+                        (int)cGradient.EndColor.ToAndroidColor()
                     }, null, Android.Graphics.Shader.TileMode.Clamp);
                 }
                 else
                 {
-                    shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min((float)cGradient.RadiusX, (float)cGradient.RadiusY), cGradient.EndColor.ToAndroidColor(), cGradient.StartColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
+                    shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min((float)cGradient.RadiusX, (float)cGradient.RadiusY), cGradient.StartColor.ToAndroidColor(), cGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
                 }
             }
             else
@@ -737,7 +743,11 @@ public class Graphics3DAndroid : Graphics3D
     {
         Android.Graphics.Region g = new Android.Graphics.Region(aRegion.Rect.RectangleXFtoRect());
         Android.Graphics.Paint p = new Paint();
+        p.Color = aBrush.Color.ToAndroidColor();
         var path = g.BoundaryPath;
+        this.g.DrawPath(path, p);
+        p.Color = pen.Color.ToAndroidColor();
+        p.SetStyle(Paint.Style.Stroke);
         this.g.DrawPath(path, p);
     }
 
@@ -935,15 +945,15 @@ public class Graphics3DAndroid : Graphics3D
     }
 
     /// <summary>
-    /// A positive value is passed straight through as Paint.Alpha (0 to 255), so 255 is fully
-    /// opaque. Zero or less takes the brush-paint overload.
+    /// A positive value is a percent of transparency (0 to 100), turned into Paint.Alpha, so 100
+    /// is fully transparent. Zero or less takes the brush-paint overload.
     /// </summary>
     public async override void Draw(Xamarin.Forms.Rectangle destRect, Xamarin.Forms.Rectangle srcRect, Xamarin.Forms.Image image, int transparency)
     {
         if (transparency > 0)
         {
             Android.Graphics.Paint p = new Paint();
-            p.Alpha = transparency;
+            p.Alpha = AUtils.TransparencyPercent(transparency);
             var mybitmap = await GetBitmap(image.Source);
             this.g.DrawBitmap(mybitmap, srcRect.RectangleXFtoRect(), destRect.RectangleXFtoRect(), p);
         }

@@ -324,7 +324,7 @@ namespace System.Drawing
 
         public static void SaveJpegImageToSD(Android.Graphics.Bitmap bmp, string filename)
         {
-            using (FileStream fos = new FileStream(Android.OS.Environment.ExternalStorageDirectory?.ToString() + Java.IO.File.Separator + filename,System.IO.FileMode.OpenOrCreate))
+            using (FileStream fos = new FileStream(Android.OS.Environment.ExternalStorageDirectory?.ToString() + Java.IO.File.Separator + filename,System.IO.FileMode.Create))
             {
                 bmp.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, fos);
             }
