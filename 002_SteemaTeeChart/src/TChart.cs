@@ -59,8 +59,8 @@ namespace Steema.TeeChart
         {
             get
             {
-                Canvas canvas3 = new Canvas((Bitmap)null);
-                Draw(canvas3);
+                Canvas canvas = new Canvas((Bitmap)null);
+                Draw(canvas);
                 return null;
             }
         }
@@ -378,7 +378,7 @@ namespace Steema.TeeChart
             this.Chart.Draw();
             // The left edge is moved right by the left axis tick length and pen width. The edges
             // come from the bottom axis start and end and the left axis start and end.
-            double left = this.Chart.Axes.Bottom.IStartPos + this.Chart.Axes.Left.Ticks.Length + ((ChartPen)this.Chart.Axes.Left.AxisPen).Width;
+            double left = this.Chart.Axes.Bottom.IStartPos + this.Chart.Axes.Left.Ticks.Length + this.Chart.Axes.Left.AxisPen.Width;
             double right = this.Chart.Axes.Bottom.IEndPos;
 
             double top = this.Chart.Axes.Left.IStartPos;
@@ -393,7 +393,7 @@ namespace Steema.TeeChart
                 Utils.Round(r.Width + this.Chart.Axes.Left.MaxLabelsWidth() + 30), Utils.Round(r.Height));
             Rectangle bottomRect = this.Chart.Axes.Bottom.AxisRect();
             BottomAxisRect = new System.Drawing.Rectangle(Utils.Round(bottomRect.Left), Utils.Round(bottomRect.Top - 6),
-                Utils.Round(bottomRect.Width), Utils.Round(bottomRect.Height + ((Shape)this.Chart.Axes.Bottom.Labels).Height + 20));
+                Utils.Round(bottomRect.Width), Utils.Round(bottomRect.Height + this.Chart.Axes.Bottom.Labels.Height + 20));
             return new System.Drawing.Rectangle(Utils.Round(left), Utils.Round(top), Utils.Round(right - left),
                 Utils.Round(bottom - top));
         }
@@ -456,17 +456,17 @@ namespace Steema.TeeChart
         /// density, and the result is truncated to int. For example, 10 at density 2.0 gives 20,
         /// and 10 at density 1.5 gives 15.
         /// </summary>
-        private int PxToDip(int pixels)
+        private int DipToPx(int dips)
         {
-            return (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, pixels, this.Resources.DisplayMetrics);
+            return (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, dips, this.Resources.DisplayMetrics);
         }
 
         /// <summary>
         /// Applies the same density conversion to position and size independently.
         /// </summary>
-        private System.Drawing.Rectangle PxToDip(System.Drawing.Rectangle r)
+        private System.Drawing.Rectangle DipToPx(System.Drawing.Rectangle r)
         {
-            return new System.Drawing.Rectangle(PxToDip(r.Left), PxToDip(r.Top), PxToDip(r.Width), PxToDip(r.Height));
+            return new System.Drawing.Rectangle(DipToPx(r.Left), DipToPx(r.Top), DipToPx(r.Width), DipToPx(r.Height));
         }
 
         /// <summary>
@@ -549,7 +549,7 @@ namespace Steema.TeeChart
 
                 // Later drawing on this canvas is limited to the chart rectangle.
                 canvas.ClipRect(System.Drawing.AUtils.RectangleXFtoRect(this.Chart.ChartRect));
-                System.Drawing.Rectangle rr = System.Drawing.AUtils.RectangleXFtoRectangle(this.Chart.ChartRect);
+                System.Drawing.Rectangle chartRect = System.Drawing.AUtils.RectangleXFtoRectangle(this.Chart.ChartRect);
                 // These on-screen axis rectangles must be measured before ResizeChartForZoom,
                 // which changes the chart size and axis ranges. They position the strip views,
                 // while LeftAxisRect and BottomAxisRect pick the pixels to crop.
@@ -567,29 +567,29 @@ namespace Steema.TeeChart
                     Utils.Round(bottomAxis.Left - 5),
                     Utils.Round(bottomAxis.Top + 4),
                     Utils.Round(bottomAxis.Width + 13),
-                    Utils.Round(bottomAxis.Height + ((Shape)this.Chart.Axes.Bottom.Labels).Height)
+                    Utils.Round(bottomAxis.Height + this.Chart.Axes.Bottom.Labels.Height)
                     );
 
                 System.Drawing.Rectangle r = this.ResizeChartForZoom(canvas);
                 // If the engine reports width 0, the bitmap's width scaled to the canvas density
                 // is used instead. The height fallback below works the same way.
-                int v1 = Utils.Round(this.Chart.Width == 0 ? ChartBitmap.GetScaledWidth(canvas) :
+                int width = Utils.Round(this.Chart.Width == 0 ? ChartBitmap.GetScaledWidth(canvas) :
                     this.Chart.Width);
-                int v2 = Utils.Round(this.Chart.Height == 0 ? ChartBitmap.GetScaledHeight(canvas) :
+                int height = Utils.Round(this.Chart.Height == 0 ? ChartBitmap.GetScaledHeight(canvas) :
                     this.Chart.Height);
                 // With a 400x300 view and ScrollRange 3 this is 1200x900.
-                this.bigBitmap = Bitmap.CreateBitmap(v1, v2, BitmapConfig);
+                this.bigBitmap = Bitmap.CreateBitmap(width, height, BitmapConfig);
                 canvas = new Canvas(this.bigBitmap);
-                Draw(canvas, new System.Drawing.Rectangle(0, 0, v1, v2));
+                Draw(canvas, new System.Drawing.Rectangle(0, 0, width, height));
                 this.rectBitmap = System.Drawing.AUtils.Crop(bigBitmap, r);
 
                 // Both factors use the crop-to-full width ratio plus a constant. PostScale applies
                 // the first factor horizontally and the second vertically. For example, a
                 // 1000-pixel crop of 1200 gives about 0.868 and 0.948.
-                float scaleHeight = 0.035f + (float)((float)rectBitmap.Width / (float)bigBitmap.Width);
-                float scaleWidth = 0.115f + (float)((float)rectBitmap.Width / (float)bigBitmap.Width);
+                float scaleX = 0.035f + (float)rectBitmap.Width / bigBitmap.Width;
+                float scaleY = 0.115f + (float)rectBitmap.Width / bigBitmap.Width;
                 Matrix m1 = new Matrix();
-                m1.PostScale(scaleHeight, scaleWidth);
+                m1.PostScale(scaleX, scaleY);
                 Matrix m2 = new Matrix();
                 // The operands are integers, so the division truncates. For example, a crop width
                 // of 1000 with ScrollRange 3 gives -333 + 4 = -329.
@@ -608,8 +608,8 @@ namespace Steema.TeeChart
                 ZoomScrollImage.ImageMatrix = m3;
                 // The view is sized to the chart rectangle. Gravity 0 sets no gravity flags, so
                 // the view is placed by its margins.
-                LayoutParams lp = new LayoutParams(rr.Width, rr.Height);
-                lp.SetMargins(rr.Left, rr.Top, rr.Right, rr.Bottom);
+                LayoutParams lp = new LayoutParams(chartRect.Width, chartRect.Height);
+                lp.SetMargins(chartRect.Left, chartRect.Top, chartRect.Right, chartRect.Bottom);
                 lp.Gravity = 0;
                 this.AddView(this.ZoomScrollImage, lp);
                 LeftAxisScrollImage = System.Drawing.AUtils.Crop(bigBitmap, LeftAxisRect);
@@ -622,7 +622,7 @@ namespace Steema.TeeChart
                 {
                     ZoomScrollImage.Axes.Bottom.Image.SetImageBitmap(this.BottomAxisScrollImage);
                     m1.Reset();
-                    m1.PostScale(scaleHeight, scaleWidth);
+                    m1.PostScale(scaleX, scaleY);
                     m2.Reset();
                     m2.PostTranslate(-BottomAxisScrollImage.Width / this.ScrollRange + 6, -this.BottomAxisScrollImage.Height / this.ScrollRange);
                     m3.Reset();
@@ -633,16 +633,16 @@ namespace Steema.TeeChart
                     // does not change OldMatrix or m3.
                     ZoomScrollImage.Axes.Bottom.Matrix = new Matrix(m3);
                     ZoomScrollImage.Axes.Bottom.OldMatrix = new Matrix(m3);
-                    LayoutParams lD = new LayoutParams(iBottomAxisRect.Width, iBottomAxisRect.Height);
-                    lD.SetMargins(iBottomAxisRect.Left, iBottomAxisRect.Top, iBottomAxisRect.Right, iBottomAxisRect.Bottom);
-                    lD.Gravity = 0;
-                    this.AddView(ZoomScrollImage.Axes.Bottom.Image, lD);
+                    LayoutParams bottomAxisParams = new LayoutParams(iBottomAxisRect.Width, iBottomAxisRect.Height);
+                    bottomAxisParams.SetMargins(iBottomAxisRect.Left, iBottomAxisRect.Top, iBottomAxisRect.Right, iBottomAxisRect.Bottom);
+                    bottomAxisParams.Gravity = 0;
+                    this.AddView(ZoomScrollImage.Axes.Bottom.Image, bottomAxisParams);
                 }
                 if (LeftAxisScrollImage != null)
                 {
                     ZoomScrollImage.Axes.Left.Image.SetImageBitmap(this.LeftAxisScrollImage);
                     m1.Reset();
-                    m1.PostScale(scaleHeight, scaleWidth);
+                    m1.PostScale(scaleX, scaleY);
                     m2.Reset();
                     m2.PostTranslate(-LeftAxisScrollImage.Width / this.ScrollRange, -this.LeftAxisScrollImage.Height / this.ScrollRange + 4);
                     m3.Reset();
@@ -651,10 +651,10 @@ namespace Steema.TeeChart
                     ZoomScrollImage.Axes.Left.Image.ImageMatrix = m3;
                     ZoomScrollImage.Axes.Left.Matrix = new Matrix(m3);
                     ZoomScrollImage.Axes.Left.OldMatrix = new Matrix(m3);
-                    LayoutParams lDD = new LayoutParams(iLeftAxisRect.Width, iLeftAxisRect.Height);
-                    lDD.SetMargins(iLeftAxisRect.Left, iLeftAxisRect.Top, iLeftAxisRect.Right, iLeftAxisRect.Bottom);
-                    lDD.Gravity = 0;
-                    this.AddView(ZoomScrollImage.Axes.Left.Image, lDD);
+                    LayoutParams leftAxisParams = new LayoutParams(iLeftAxisRect.Width, iLeftAxisRect.Height);
+                    leftAxisParams.SetMargins(iLeftAxisRect.Left, iLeftAxisRect.Top, iLeftAxisRect.Right, iLeftAxisRect.Bottom);
+                    leftAxisParams.Gravity = 0;
+                    this.AddView(ZoomScrollImage.Axes.Left.Image, leftAxisParams);
                 }
                 // Resets the engine to the view's size and redraws, so its layout matches the view
                 // after the enlarged pass.
@@ -692,13 +692,13 @@ namespace Steema.TeeChart
             {
                 view.Background.SetCallback(null);
             }
-            if (view is Android.Views.ViewGroup)
+            if (view is Android.Views.ViewGroup group)
             {
-                for (int i = 0; i < ((Android.Views.ViewGroup)view).ChildCount; i++)
+                for (int i = 0; i < group.ChildCount; i++)
                 {
-                    UnbindDrawables(((Android.Views.ViewGroup)view).GetChildAt(i));
+                    UnbindDrawables(group.GetChildAt(i));
                 }
-                ((Android.Views.ViewGroup)view).RemoveAllViews();
+                group.RemoveAllViews();
             }
         }
 
@@ -875,8 +875,8 @@ namespace Steema.TeeChart
                                     Axis axis = a < 4 ? chart.Axes[a] : chart.Axes.Custom[a - 4];
                                     // Axis units per pixel: the value gap between the recorded
                                     // points divided by the current pixel gap between the fingers.
-                                    double xx = (double)Math.Abs((touchPoints1[a].X - touchPoints0[a].X) / Math.Abs(e.GetX(1) - e.GetX(0)));
-                                    double yy = (double)Math.Abs((touchPoints1[a].Y - touchPoints0[a].Y) / Math.Abs(e.GetY(1) - e.GetY(0)));
+                                    double xx = Math.Abs((touchPoints1[a].X - touchPoints0[a].X) / Math.Abs(e.GetX(1) - e.GetX(0)));
+                                    double yy = Math.Abs((touchPoints1[a].Y - touchPoints0[a].Y) / Math.Abs(e.GetY(1) - e.GetY(0)));
                                     if (!axis.Horizontal)
                                     {
                                         if (this.Zoom.Direction != ZoomDirections.Horizontal)
@@ -1310,15 +1310,15 @@ namespace Steema.TeeChart
         /// </summary>
         void IChart.SetChart(Chart c)
         {
-            var tmpListener = chart.Listeners;
+            var oldListeners = chart.Listeners;
 
             this.chart = c;
             this.chart.Parent = this;
             if (this.chart.Graphics3D == null || this.chart.Graphics3D.CanvasType == CanvasType.None)
                 this.chart.Graphics3D = new Graphics3DAndroid(this.chart);
 
-            if (tmpListener.Count > 0)
-                chart.Listeners = tmpListener;
+            if (oldListeners.Count > 0)
+                chart.Listeners = oldListeners;
         }
 
         /// <summary>
@@ -1730,17 +1730,15 @@ namespace Steema.TeeChart
 
             chart.BroadcastMouseEvent(MouseEventKinds.Move, args, ref c);
 
-            // This local hides the field of the same name. The check below reads the field, set
-            // when a finger lifted from a pinch.
-            System.Drawing.Point upPointer = new System.Drawing.Point(Utils.Round(e.GetX()), Utils.Round(e.GetY()));
+            System.Drawing.Point position = new System.Drawing.Point(Utils.Round(e.GetX()), Utils.Round(e.GetY()));
 
-            // When the lift was recorded for the same action index, panning restarts from the
-            // current position. That stops the view jumping after a pinch. The field is cleared
+            // When the lift was recorded in upPointer for the same action index, panning restarts
+            // from the current position. That stops the view jumping after a pinch. The field is cleared
             // afterwards, so this happens once.
             if (this.upPointer != System.Drawing.Point.Empty && this.upActionIndex == e.ActionIndex)
-                this.Panning.Activate(upPointer.X, upPointer.Y);
+                this.Panning.Activate(position.X, position.Y);
 
-            chart.DoMouseMove(upPointer.X, upPointer.Y, ref c);
+            chart.DoMouseMove(position.X, position.Y, ref c);
 
             this.upPointer = System.Drawing.Point.Empty;
 
