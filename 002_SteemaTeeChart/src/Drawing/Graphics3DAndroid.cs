@@ -38,26 +38,22 @@ public class Graphics3DAndroid : Graphics3D
     /// <summary>
     /// Static and keyed by GetHashCode. It is shared by every instance of this class.
     /// </summary>
-    private static System.Collections.Generic.Dictionary<int, Android.Graphics.Paint> cacheGradient = new System.Collections.Generic.Dictionary
-        <System.Int32, Android.Graphics.Paint>();
+    private static Dictionary<int, Android.Graphics.Paint> cacheGradient = new Dictionary<int, Android.Graphics.Paint>();
 
     /// <summary>
     /// -1 means no text has been drawn yet.
     /// </summary>
     private int cacheTextLength = -1;
 
-    private static System.Collections.Generic.Dictionary<int, Android.Graphics.Paint> cacheBrush = new System.Collections.Generic.Dictionary
-        <System.Int32, Android.Graphics.Paint>();
+    private static Dictionary<int, Android.Graphics.Paint> cacheBrush = new Dictionary<int, Android.Graphics.Paint>();
 
-    private static System.Collections.Generic.Dictionary<int, Android.Graphics.Paint> cachePen = new System.Collections.Generic.Dictionary
-        <System.Int32, Android.Graphics.Paint>();
+    private static Dictionary<int, Android.Graphics.Paint> cachePen = new Dictionary<int, Android.Graphics.Paint>();
 
     /// <summary>
     /// Measured text sizes for this instance, keyed by a hash of text and font. Only non-empty text
     /// is stored.
     /// </summary>
-    private System.Collections.Generic.Dictionary<int, Xamarin.Forms.Size> fontstrings = new System.Collections.Generic.Dictionary
-        <System.Int32, Xamarin.Forms.Size>();
+    private Dictionary<int, Xamarin.Forms.Size> fontstrings = new Dictionary<int, Xamarin.Forms.Size>();
 
     /// <summary>
     /// Returns the corners in the order top-left, top-right, bottom-right, bottom-left.
@@ -307,12 +303,12 @@ public class Graphics3DAndroid : Graphics3D
         // passed gradient.
         this.CalcLinearDirection(chartGradient);
         Android.Graphics.Shader shader;
-        Android.Graphics.Paint g;
+        Android.Graphics.Paint paint;
 
         if (Utils.UseCaches)
         {
             int hash = this.GetHashCode();
-            var found = cacheGradient.TryGetValue(hash, out g);
+            var found = cacheGradient.TryGetValue(hash, out paint);
             if (!found)
             {
                 // create brush.
@@ -336,7 +332,7 @@ public class Graphics3DAndroid : Graphics3D
                     }
                     else
                     {
-                        shader = new Android.Graphics.RadialGradient((float)chartGradient.RadialCenter.X, (float)chartGradient.RadialCenter.Y, (float)Math.Min((float)chartGradient.RadiusX, (float)chartGradient.RadiusY), chartGradient.StartColor.ToAndroidColor(), chartGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
+                        shader = new Android.Graphics.RadialGradient((float)chartGradient.RadialCenter.X, (float)chartGradient.RadialCenter.Y, (float)Math.Min(chartGradient.RadiusX, chartGradient.RadiusY), chartGradient.StartColor.ToAndroidColor(), chartGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
                     }
                 }
                 else
@@ -349,7 +345,6 @@ public class Graphics3DAndroid : Graphics3D
                     var y1 = chartGradient.EndPoint.Y == 0 ? rect.Top : rect.Bottom;
                     if (chartGradient.UseMiddle)
                     {
-                        var middleColor = chartGradient.MiddleColor;
                         // Colours are passed End, Middle, Start, so EndColor sits at StartPoint.
                         // With null positions, Android spaces the colours evenly.
                         shader = new Android.Graphics.LinearGradient(x0, y0, x1, y1, new int[] {
@@ -364,17 +359,17 @@ public class Graphics3DAndroid : Graphics3D
                     }
                 }
 
-                g = new Paint {
+                paint = new Paint {
                     AntiAlias = true
                 };
-                g.SetShader(shader);
-                g.Alpha = AUtils.TransparencyPercent(Utils.Round(chartGradient.Transparency));
+                paint.SetShader(shader);
+                paint.Alpha = AUtils.TransparencyPercent(Utils.Round(chartGradient.Transparency));
                 // Only reached on a miss, so Add never meets a duplicate key.
-                cacheGradient.Add(hash, g);
+                cacheGradient.Add(hash, paint);
             }
             else
             {
-                return g;
+                return paint;
             }
         }
         else 
@@ -394,7 +389,7 @@ public class Graphics3DAndroid : Graphics3D
                 }
                 else
                 {
-                    shader = new Android.Graphics.RadialGradient((float)chartGradient.RadialCenter.X, (float)chartGradient.RadialCenter.Y, (float)Math.Min((float)chartGradient.RadiusX, (float)chartGradient.RadiusY), chartGradient.StartColor.ToAndroidColor(), chartGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
+                    shader = new Android.Graphics.RadialGradient((float)chartGradient.RadialCenter.X, (float)chartGradient.RadialCenter.Y, (float)Math.Min(chartGradient.RadiusX, chartGradient.RadiusY), chartGradient.StartColor.ToAndroidColor(), chartGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
                 }
             }
             else
@@ -405,7 +400,6 @@ public class Graphics3DAndroid : Graphics3D
                 var y1 = chartGradient.EndPoint.Y == 0 ? rect.Top : rect.Bottom;
                 if (chartGradient.UseMiddle)
                 {
-                    var middleColor = chartGradient.MiddleColor;
                     shader = new Android.Graphics.LinearGradient(x0, y0, x1, y1, new int[] {
                         (int)chartGradient.EndColor.ToAndroidColor(),
                         (int)chartGradient.MiddleColor.ToAndroidColor(),
@@ -418,14 +412,14 @@ public class Graphics3DAndroid : Graphics3D
                 }
             }
 
-            g = new Paint {
+            paint = new Paint {
                 AntiAlias = true
             };
-            g.SetShader(shader);
-            g.Alpha = AUtils.TransparencyPercent(Utils.Round(chartGradient.Transparency));
+            paint.SetShader(shader);
+            paint.Alpha = AUtils.TransparencyPercent(Utils.Round(chartGradient.Transparency));
         }
 
-        return g;
+        return paint;
     }
 
     /// <summary>
@@ -473,12 +467,12 @@ public class Graphics3DAndroid : Graphics3D
     /// </summary>
     public Android.Graphics.Paint GradientBrush(Gradient cGradient)
     {
-        Android.Graphics.Paint g;
+        Android.Graphics.Paint paint;
         if (Utils.UseCaches)
         {
             this.Gradient = cGradient;
             int hash = this.GetHashCode();
-            var found = cacheGradient.TryGetValue(hash, out g);
+            var found = cacheGradient.TryGetValue(hash, out paint);
             if (!found)
             {
                 Android.Graphics.Shader shader;
@@ -502,14 +496,13 @@ public class Graphics3DAndroid : Graphics3D
                     }
                     else
                     {
-                        shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min((float)cGradient.RadiusX, (float)cGradient.RadiusY), cGradient.StartColor.ToAndroidColor(), cGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
+                        shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min(cGradient.RadiusX, cGradient.RadiusY), cGradient.StartColor.ToAndroidColor(), cGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
                     }
                 }
                 else
                 {
                     if (cGradient.UseMiddle)
                     {
-                        var middleColor = cGradient.MiddleColor;
                         shader = new Android.Graphics.LinearGradient((float)cGradient.StartPoint.X, (float)cGradient.StartPoint.Y, (float)cGradient.EndPoint.X, (float)cGradient.EndPoint.Y, new int[] {
                             (int)cGradient.EndColor.ToAndroidColor(),
                             (int)cGradient.MiddleColor.ToAndroidColor(),
@@ -522,16 +515,16 @@ public class Graphics3DAndroid : Graphics3D
                     }
                 }
 
-                g = new Paint {
+                paint = new Paint {
                     AntiAlias = true
                 };
-                g.SetShader(shader);
-                g.Alpha = AUtils.TransparencyPercent(Utils.Round(cGradient.Transparency));
-                cacheGradient.Add(hash, g);
+                paint.SetShader(shader);
+                paint.Alpha = AUtils.TransparencyPercent(Utils.Round(cGradient.Transparency));
+                cacheGradient.Add(hash, paint);
             }
             else
             {
-                return g;
+                return paint;
             }
         }
         else
@@ -554,14 +547,13 @@ public class Graphics3DAndroid : Graphics3D
                 }
                 else
                 {
-                    shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min((float)cGradient.RadiusX, (float)cGradient.RadiusY), cGradient.StartColor.ToAndroidColor(), cGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
+                    shader = new Android.Graphics.RadialGradient((float)cGradient.RadialCenter.X, (float)cGradient.RadialCenter.Y, (float)Math.Min(cGradient.RadiusX, cGradient.RadiusY), cGradient.StartColor.ToAndroidColor(), cGradient.EndColor.ToAndroidColor(), Android.Graphics.Shader.TileMode.Clamp);
                 }
             }
             else
             {
                 if (cGradient.UseMiddle)
                 {
-                    var middleColor = cGradient.MiddleColor;
                     shader = new Android.Graphics.LinearGradient((float)cGradient.StartPoint.X, (float)cGradient.StartPoint.Y, (float)cGradient.EndPoint.X, (float)cGradient.EndPoint.Y, new int[] {
                         (int)cGradient.EndColor.ToAndroidColor(),
                         (int)cGradient.MiddleColor.ToAndroidColor(),
@@ -574,15 +566,15 @@ public class Graphics3DAndroid : Graphics3D
                 }
             }
 
-            g = new Paint {
+            paint = new Paint {
                 AntiAlias = true
             };
-            g.SetShader(shader);
-            g.Alpha = AUtils.TransparencyPercent(Utils.Round(cGradient.Transparency));
+            paint.SetShader(shader);
+            paint.Alpha = AUtils.TransparencyPercent(Utils.Round(cGradient.Transparency));
 
         }
 
-        return g;
+        return paint;
     }
 
     /// <summary>
@@ -741,10 +733,10 @@ public class Graphics3DAndroid : Graphics3D
 
     public override void FillRegion(Brush aBrush, Brush pen, Geometry aRegion)
     {
-        Android.Graphics.Region g = new Android.Graphics.Region(aRegion.Rect.RectangleXFtoRect());
+        Android.Graphics.Region region = new Android.Graphics.Region(aRegion.Rect.RectangleXFtoRect());
         Android.Graphics.Paint p = new Paint();
         p.Color = aBrush.Color.ToAndroidColor();
-        var path = g.BoundaryPath;
+        var path = region.BoundaryPath;
         this.g.DrawPath(path, p);
         p.Color = pen.Color.ToAndroidColor();
         p.SetStyle(Paint.Style.Stroke);
@@ -1097,13 +1089,12 @@ public class Graphics3DAndroid : Graphics3D
 
         if ((this.cacheTPaint == null) || (this.cacheTextLength > -1) || (this.cacheTextLength != text.Length) || (!this.cacheTPaint.Equals(this.Font.AssignFont())))
         {
-            ((Android.Graphics.Paint)this.Font.AssignFont()).GetTextBounds(text, 0, text.Length, this.textBounds);
+            this.Font.AssignFont().GetTextBounds(text, 0, text.Length, this.textBounds);
         }
 
         this.cacheTPaint = this.Font.AssignFont();
         this.cacheTextLength = text.Length;
-        Size size;
-        size = new Size();
+        Size size = new Size();
         size.Width = this.textBounds.Width();
         // The height comes from the font height minus 2, not from the measured bounds. Only the
         // width is measured.
@@ -1170,8 +1161,8 @@ public class Graphics3DAndroid : Graphics3D
                 if (!text.IsNullOrEmpty())
                 {
                     s = AUtils.MeasureString(text, AUtils.AssignFont(f));
-                    s.Width = s.Width * (float)1.1;
-                    s.Height = s.Height * (float)1.5;
+                    s.Width = s.Width * 1.1f;
+                    s.Height = s.Height * 1.5f;
                     this.fontstrings.Add(hash, s);
                 }
                 else
@@ -1197,8 +1188,8 @@ public class Graphics3DAndroid : Graphics3D
             if (!text.IsNullOrEmpty())
             {
                 s = AUtils.MeasureString(text, AUtils.AssignFont(f));
-                s.Width = s.Width * (float)1.1;
-                s.Height = s.Height * (float)1.5;
+                s.Width = s.Width * 1.1f;
+                s.Height = s.Height * 1.5f;
             }
             else
             {
@@ -1362,12 +1353,12 @@ public class Graphics3DAndroid : Graphics3D
 
     public void Line(System.Drawing.PointF p0, System.Drawing.PointF p1)
     {
-        this.Line((double)p0.X, p0.Y, p1.X, p1.Y);
+        this.Line(p0.X, p0.Y, p1.X, p1.Y);
     }
 
     public void Line(int x0, int y0, int x1, int y1)
     {
-        this.g.DrawLine((float)x0, (float)y0, (float)x1, (float)y1, this.SetDrawingPen(this.Pen));
+        this.g.DrawLine(x0, y0, x1, y1, this.SetDrawingPen(this.Pen));
         this.MoveTo(x1, y1);
     }
 
