@@ -153,8 +153,8 @@ namespace Steema.TeeChart
 
                             matrix.PostScale(scale, scale, mid.X, mid.Y);
 
-                            Axes.Left.Matrix.PostScale(1f, scale, (float)(Axes.Left.Image.Width / 2), mid.Y);
-                            Axes.Bottom.Matrix.PostScale(scale * 0.985f, 1f, mid.X, (float)(Axes.Bottom.Image.Height / 2));
+                            Axes.Left.Matrix.PostScale(1f, scale, Axes.Left.Image.Width / 2, mid.Y);
+                            Axes.Bottom.Matrix.PostScale(scale * 0.985f, 1f, mid.X, Axes.Bottom.Image.Height / 2);
 
                             // Only the chart matrix returns to identity here. The axis matrices
                             // keep their zoom.

@@ -10,11 +10,11 @@ namespace Steema.TeeChart
     internal class ChartSurfaceView : SurfaceView, ISurfaceHolderCallback
     {
         public volatile bool IsRunning;
-        TChart ITChart;
+        TChart chart;
 
         public ChartSurfaceView(TChart tChart) : this(tChart.Context)
         {
-            ITChart = tChart;
+            chart = tChart;
         }
 
         ChartSurfaceView(Context context) : base(context)
@@ -25,7 +25,7 @@ namespace Steema.TeeChart
 
         protected override void OnDraw(Canvas canvas)
         {
-            ITChart.Draw(canvas);
+            chart.Draw(canvas);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Steema.TeeChart
             Canvas canvas = null;
             while (IsRunning)
             {
-                if (ITChart.Chart.IInvalidate)
+                if (chart.Chart.IInvalidate)
                 {
                     try
                     {
@@ -48,7 +48,7 @@ namespace Steema.TeeChart
                         {
                             continue;
                         }
-                        ITChart.Chart.IInvalidate = false;
+                        chart.Chart.IInvalidate = false;
                         OnDraw(canvas);
                     }
 

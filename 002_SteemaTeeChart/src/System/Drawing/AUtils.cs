@@ -315,8 +315,7 @@ namespace System.Drawing
             Android.Graphics.Bitmap croppedImage = Android.Graphics.Bitmap.CreateBitmap(r.Width, r.Height, image.GetConfig());
             Canvas croppedCanvas = new Canvas(croppedImage);
             Paint paint = new Paint();
-            var paintmode = new Xfermode();
-            paint.SetXfermode(paintmode);
+            paint.SetXfermode(new Xfermode());
             // Paint the Bitmap onto the Canvas.
             croppedCanvas.DrawBitmap(image, RectangletoRect(r), new Rect(0, 0, r.Width, r.Height), paint);
             return croppedImage;
@@ -398,7 +397,7 @@ namespace System.Drawing
             // measure the text
             Rect handleBounds = new Rect();
 
-            int noLines = (Utils.NumTextLines(text));
+            int noLines = Utils.NumTextLines(text);
 
             int iMax = 0;
             int iPos;
